@@ -1,0 +1,6 @@
+namespace Sellerix.Storage.Common
+{
+    public interface IStoragePair
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Sellerix.Storage.DAL.Migrations
+{
+    using System.Data.Entity.Migrations;
+
+    public sealed class Configuration : DbMigrationsConfiguration<StorageContext>
+    {
+        public Configuration()
+        {
+            AutomaticMigrationsEnabled = false;
+        }
+    }
+}
