@@ -107,7 +107,7 @@ namespace Npgsql
                 var (variable, path) = Path(expression);
                 return Flatten(type).Select(c => $"{Quote(variable)}.{Quote(Join(path, c))} AS {Quote(Join(name, c))}");
             }
-            return new[] { Sql(expression) + " AS " + Quote(name) };
+            return new[] { Sql(expression) + " AS " + Quote(name ?? "value") };
         }
 
         private static IEnumerable<string> Flatten(EdmType type)
@@ -148,7 +148,7 @@ namespace Npgsql
                 case DbPropertyExpression _:
                 case DbVariableReferenceExpression _:
                     var (variable, path) = Path(expression);
-                    return path == null ? Quote(variable) : $"{Quote(variable)}.{Quote(path)}";
+                    return $"{Quote(variable)}.{Quote(path ?? "value")}";
                 case DbComparisonExpression comparison:
                     var op = comparison.ExpressionKind == DbExpressionKind.Equals ? "="
                         : comparison.ExpressionKind == DbExpressionKind.GreaterThan ? ">"
