@@ -8,7 +8,7 @@ if ! command -v pg_lsclusters >/dev/null || [ -z "$(pg_lsclusters -h)" ]; then
 fi
 read -r version cluster _ < <(pg_lsclusters -h | head -n 1)
 echo "listen_addresses = '127.0.0.1'" > "/etc/postgresql/$version/$cluster/conf.d/listen.conf"
-pg_ctlcluster "$version" "$cluster" status >/dev/null || pg_ctlcluster "$version" "$cluster" start
+pg_ctlcluster "$version" "$cluster" restart
 cd /
 runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q <<'SQL'
 SELECT 'CREATE ROLE storage LOGIN PASSWORD ''storage''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'storage')\gexec
