@@ -9,6 +9,7 @@ using System.Data.Entity.Migrations.Model;
 using System.Data.Entity.Migrations.Sql;
 using System.Globalization;
 using System.Linq;
+using static Npgsql.NpgsqlSqlGenerator;
 
 namespace Npgsql
 {
@@ -30,21 +31,22 @@ namespace Npgsql
                 case DbQueryCommandTree query:
                     return Select(query.Query);
                 case DbInsertCommandTree insert:
-                    return $"INSERT INTO {Target(insert.Target)} ({string.Join(", ", insert.SetClauses.Cast<DbSetClause>().Select(s => Quote(((DbPropertyExpression)s.Property).Property.Name)))})" +
-                           $" VALUES ({string.Join(", ", insert.SetClauses.Cast<DbSetClause>().Select(s => Sql(s.Value)))}){Returning(insert.Returning)}";
+                    var sets = insert.SetClauses.Cast<DbSetClause>().ToList();
+                    return $"INSERT INTO {From(insert.Target)} ({string.Join(", ", sets.Select(Column))})" +
+                           $" VALUES ({string.Join(", ", sets.Select(s => Sql(s.Value)))}){Returning(insert.Returning)}";
                 case DbUpdateCommandTree update:
-                    return $"UPDATE {Target(update.Target)} SET {string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(s => Quote(((DbPropertyExpression)s.Property).Property.Name) + " = " + Sql(s.Value)))}" +
+                    return $"UPDATE {From(update.Target)} SET {string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(s => Column(s) + " = " + Sql(s.Value)))}" +
                            $" WHERE {Sql(update.Predicate)}{Returning(update.Returning)}";
                 case DbDeleteCommandTree delete:
-                    return $"DELETE FROM {Target(delete.Target)} WHERE {Sql(delete.Predicate)}";
+                    return $"DELETE FROM {From(delete.Target)} WHERE {Sql(delete.Predicate)}";
                 default:
                     throw new NotSupportedException(tree.GetType().Name);
             }
         }
 
-        private string Target(DbExpressionBinding target)
+        private static string Column(DbSetClause set)
         {
-            return Table((DbScanExpression)target.Expression) + " AS " + Quote(target.VariableName);
+            return Quote(((DbPropertyExpression)set.Property).Property.Name);
         }
 
         private string Returning(DbExpression returning)
@@ -213,11 +215,11 @@ namespace Npgsql
             switch (operation)
             {
                 case CreateTableOperation table:
-                    var columns = table.Columns.Select(c => NpgsqlSqlGenerator.Quote(c.Name) + " " + StoreType(c) + (c.IsNullable == false ? " NOT NULL" : ""));
+                    var columns = table.Columns.Select(c => Quote(c.Name) + " " + StoreType(c) + (c.IsNullable == false ? " NOT NULL" : ""));
                     var key = table.PrimaryKey == null ? "" : $", PRIMARY KEY ({Columns(table.PrimaryKey.Columns)})";
-                    return $"CREATE SCHEMA IF NOT EXISTS {NpgsqlSqlGenerator.Quote(Schema(table.Name))}; CREATE TABLE {Name(table.Name)} ({string.Join(", ", columns)}{key})";
+                    return $"CREATE SCHEMA IF NOT EXISTS {Quote(Schema(table.Name))}; CREATE TABLE {Name(table.Name)} ({string.Join(", ", columns)}{key})";
                 case CreateIndexOperation index:
-                    return $"CREATE {(index.IsUnique ? "UNIQUE " : "")}INDEX {NpgsqlSqlGenerator.Quote(index.Name)} ON {Name(index.Table)} ({Columns(index.Columns)})";
+                    return $"CREATE {(index.IsUnique ? "UNIQUE " : "")}INDEX {Quote(index.Name)} ON {Name(index.Table)} ({Columns(index.Columns)})";
                 case DropTableOperation table:
                     return "DROP TABLE " + Name(table.Name);
                 case SqlOperation sql:
@@ -240,12 +242,12 @@ namespace Npgsql
 
         private static string Schema(string name)
         {
-            return name.Contains('.') ? name.Substring(0, name.IndexOf('.')) : "dbo";
+            return name.Substring(0, name.IndexOf('.'));
         }
 
         private static string Name(string name)
         {
-            return NpgsqlSqlGenerator.Quote(Schema(name)) + "." + NpgsqlSqlGenerator.Quote(name.Substring(name.IndexOf('.') + 1));
+            return Quote(Schema(name)) + "." + Quote(name.Substring(name.IndexOf('.') + 1));
         }
 
         private static string Columns(IEnumerable<string> columns)
