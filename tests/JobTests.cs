@@ -1,12 +1,13 @@
 using System;
 using System.Data.Entity.Migrations;
 using System.Linq;
+using Sellerix.Storage.DAL;
 using Sellerix.Storage.DAL.Migrations;
 using Sellerix.Storage.DAL.Models;
 using Sellerix.Storage.DAL.Services;
 using Xunit;
 
-namespace Sellerix.Storage.DAL.Tests
+namespace Storage.DAL.Tests
 {
     public class JobTests
     {

@@ -1,12 +1,13 @@
 using System.Data.Entity.Migrations;
 using System.Linq;
 using Npgsql;
+using Sellerix.Storage.DAL;
 using Sellerix.Storage.DAL.Migrations;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace Sellerix.Storage.DAL.Tests
+namespace Storage.DAL.Tests
 {
     public class MigrationTests
     {

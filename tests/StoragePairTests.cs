@@ -1,7 +1,7 @@
 using Sellerix.Storage.DAL.Models;
 using Xunit;
 
-namespace Sellerix.Storage.DAL.Tests
+namespace Storage.DAL.Tests
 {
     public class StoragePairTests
     {
