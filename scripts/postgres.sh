@@ -13,4 +13,5 @@ cd /
 runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q <<'SQL'
 SELECT 'CREATE ROLE storage LOGIN PASSWORD ''storage''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'storage')\gexec
 SELECT 'CREATE DATABASE storage OWNER storage' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = 'storage')\gexec
+SELECT 'CREATE DATABASE storage_other OWNER storage' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = 'storage_other')\gexec
 SQL

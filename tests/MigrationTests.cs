@@ -1,3 +1,5 @@
+using System;
+using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
 using System.Linq;
 using Npgsql;
@@ -50,6 +52,17 @@ namespace Storage.DAL.Tests
                 Assert.Equal(3, context.StorageVersionManagers.Count());
                 Assert.DoesNotContain(context.StoragePairs, p => p.Version == 0);
             }
+        }
+
+        [Fact]
+        public void UpdateFailsWhenTheConfigsDatabaseCannotGiveTheLastVersion()
+        {
+            new DbMigrator(new Configuration()).Update("0");
+            var other = System.Configuration.ConfigurationManager.ConnectionStrings["StorageEntities"].ConnectionString.Replace("Database=storage", "Database=storage_other");
+            var migrator = new DbMigrator(new Configuration { TargetDatabase = new DbConnectionInfo(other, "Npgsql") });
+
+            Assert.ThrowsAny<Exception>(() => migrator.Update());
+            Assert.Contains("201707250902490_InitStorageVersionManager", migrator.GetPendingMigrations());
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Sellerix.Storage.DAL.Migrations
             }
             catch
             {
-                lastVersion = null;
+                throw;
             }
 
             if (lastVersion == null || lastVersion is DBNull)
