@@ -22,8 +22,8 @@ namespace Sellerix.Storage.DAL.Services
         /// </summary>
         public static StorageVersionManager Create(StorageContext entity, Guid userId, string reason)
         {
-            var StorageVersionManager = new StorageVersionManager(userId, reason);
-            return entity.StorageVersionManagers.Add(StorageVersionManager);
+            var storageVersionManager = new StorageVersionManager(userId, reason);
+            return entity.StorageVersionManagers.Add(storageVersionManager);
         }
 
         /// <summary>
